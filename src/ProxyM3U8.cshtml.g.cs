@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Views_Main_ProxyM3U8), @"mvc.1.0.view", @"/Views/Main/ProxyM3U8.cshtml")]
 
 namespace AspNetCore
 {
