@@ -26,6 +26,28 @@ namespace RemoteForkCP
                     .Select(name => Folder(name, Link("Plugin", new { name })))))));
         }
 
+        public Task<IActionResult> Treeview(string path)
+        {
+            if (System.IO.File.Exists(path))
+            {
+                return Task.FromResult<IActionResult>(PhysicalFile(Path.GetFullPath(path), "application/octet-stream", true));
+            }
+            return Show(() => Task.FromResult(Playlist(path == null
+                ? DriveInfo.GetDrives().Select(drive => Folder(drive.Name, Link("Treeview", new { path = drive.Name })))
+                : Directory.GetDirectories(path).Order().Select(folder => Folder(Path.GetFileName(folder), Link("Treeview", new { path = folder })))
+                    .Concat(Directory.GetFiles(path).Order().Select(file => Stream(Path.GetFileName(file), Link("Treeview", new { path = file })))))));
+        }
+
+        public Task<IActionResult> UserUrls()
+        {
+            return Show(() => Task.FromResult(Playlist(configuration.GetSection("UserUrls").GetChildren().Select(link => Folder(link.Key, link.Value)))));
+        }
+
+        public Task<IActionResult> Plugin(string name)
+        {
+            return Show(() => System.IO.File.ReadAllTextAsync(Path.Combine(PluginsFolder, name)));
+        }
+
         // Every page shows the error's text as its Message when it cannot do its work on its input.
         private async Task<IActionResult> Show(Func<Task<string>> message)
         {
