@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc;
 
@@ -5,6 +7,7 @@ namespace RemoteForkCP
 {
     public class MainController : Controller
     {
+        private static readonly HttpClient Client = new HttpClient();
         private readonly IConfiguration configuration;
 
         public MainController(IConfiguration configuration)
@@ -46,6 +49,45 @@ namespace RemoteForkCP
         public Task<IActionResult> Plugin(string name)
         {
             return Show(() => System.IO.File.ReadAllTextAsync(Path.Combine(PluginsFolder, name)));
+        }
+
+        public Task<IActionResult> Parserlink(string url)
+        {
+            return Show(() => Client.GetStringAsync(url));
+        }
+
+        public Task<IActionResult> ProxyM3U8(string url)
+        {
+            return Show(async () =>
+            {
+                var playlist = await Client.GetStringAsync(url);
+                return string.Join("\n", playlist.Split('\n').Select(line =>
+                {
+                    if (line.Trim().Length == 0 || line.StartsWith('#'))
+                    {
+                        return line;
+                    }
+                    var uri = new Uri(new Uri(url), line.Trim());
+                    return uri.AbsolutePath.EndsWith(".m3u8") ? Link("ProxyM3U8", new { url = uri.AbsoluteUri }) : uri.AbsoluteUri;
+                }));
+            });
+        }
+
+        public Task<IActionResult> TorrentFile(string url)
+        {
+            return Show(async () =>
+            {
+                var torrent = new Bencode(await Client.GetByteArrayAsync(url));
+                var info = (Dictionary<string, object>)((Dictionary<string, object>)torrent.Read())["info"];
+                var hash = Convert.ToHexStringLower(SHA1.HashData(torrent.Info));
+                var name = Encoding.UTF8.GetString((byte[])info["name"]);
+                var titles = info.ContainsKey("length")
+                    ? new[] { name }
+                    : ((List<object>)info["files"]).Select(file => string.Join("/", ((List<object>)((Dictionary<string, object>)file)["path"])
+                        .Select(part => Encoding.UTF8.GetString((byte[])part))));
+                return Playlist(titles.Select((title, index) =>
+                    Stream(title, $"magnet:?xt=urn:btih:{hash}&dn={Uri.EscapeDataString(name)}&so={index}")));
+            });
         }
 
         // Every page shows the error's text as its Message when it cannot do its work on its input.

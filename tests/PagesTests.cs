@@ -1,7 +1,10 @@
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
-using RemoteForkCP;
 using Xunit;
 
 namespace RemoteForkCP.Tests
@@ -10,8 +13,11 @@ namespace RemoteForkCP.Tests
     {
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
+        private readonly List<WebApplication> servers = new List<WebApplication>();
+
         public void Dispose()
         {
+            servers.ForEach(server => server.StopAsync().Wait());
             Directory.Delete(folder, true);
         }
 
@@ -21,6 +27,17 @@ namespace RemoteForkCP.Tests
             var factory = new WebApplicationFactory<Program>().WithWebHostBuilder(builder => builder.ConfigureAppConfiguration(
                 (_, configuration) => configuration.AddInMemoryCollection(settings.ToDictionary(setting => setting.Key, setting => setting.Value))));
             return factory.CreateClient();
+        }
+
+        // A small server on 127.0.0.1 that answers each path with its text; returns its address.
+        private async Task<string> Serve(Dictionary<string, string> files)
+        {
+            var server = WebApplication.Create();
+            server.Urls.Add("http://127.0.0.1:0");
+            server.Run(context => context.Response.WriteAsync(files[context.Request.Path]));
+            await server.StartAsync();
+            servers.Add(server);
+            return server.Urls.First();
         }
 
         private static JsonElement[] Channels(string json)
@@ -95,6 +112,59 @@ namespace RemoteForkCP.Tests
 
             Assert.Equal("{\"channels\":[]}", await client.GetStringAsync("/Plugin?name=films.json"));
             Assert.Contains("Could not find", await client.GetStringAsync("/Plugin?name=gone.json"));
+        }
+
+        [Fact]
+        public async Task ParserlinkShowsThePageAndMissingUrlShowsTheError()
+        {
+            var site = await Serve(new Dictionary<string, string> { ["/page"] = "<b>Films</b>" });
+            var client = Start();
+
+            Assert.Equal("<b>Films</b>", await client.GetStringAsync("/Parserlink?url=" + Uri.EscapeDataString(site + "/page")));
+            Assert.Contains("invalid request URI", await client.GetStringAsync("/Parserlink"));
+        }
+
+        [Fact]
+        public async Task ProxyM3U8MakesUrisAbsoluteAndSendsPlaylistsThroughItself()
+        {
+            var site = await Serve(new Dictionary<string, string>
+            {
+                ["/live/master.m3u8"] = "#EXTM3U\n#EXT-X-STREAM-INF:BANDWIDTH=1\nlow/index.m3u8\n\nhttp://cdn.test/high.m3u8?key=1\n",
+                ["/live/low/index.m3u8"] = "#EXTM3U\n#EXTINF:10,\nsegment1.ts\n#EXTINF:10,\n/other/segment2.ts",
+            });
+            var client = Start();
+
+            var master = await client.GetStringAsync("/ProxyM3U8?url=" + Uri.EscapeDataString(site + "/live/master.m3u8"));
+            var low = "http://localhost/ProxyM3U8?url=" + Uri.EscapeDataString(site + "/live/low/index.m3u8");
+            Assert.Equal("#EXTM3U\n#EXT-X-STREAM-INF:BANDWIDTH=1\n" + low + "\n\nhttp://localhost/ProxyM3U8?url="
+                + Uri.EscapeDataString("http://cdn.test/high.m3u8?key=1") + "\n", master);
+            Assert.Equal("#EXTM3U\n#EXTINF:10,\n" + site + "/live/low/segment1.ts\n#EXTINF:10,\n" + site + "/other/segment2.ts",
+                await client.GetStringAsync(low));
+        }
+
+        [Fact]
+        public async Task TorrentFileListsFilesWithMagnetLinks()
+        {
+            var single = "d4:name8:film.mkv6:lengthi100ee";
+            var multi = "d5:filesld6:lengthi1e4:pathl3:s016:e1.mkveed6:lengthi2e4:pathl3:s016:e2.mkveee4:name6:Series12:piece lengthi16384ee";
+            var site = await Serve(new Dictionary<string, string>
+            {
+                ["/single.torrent"] = "d8:announce9:http://x/4:info" + single + "e",
+                ["/multi.torrent"] = "d4:info" + multi + "e",
+                ["/page"] = "<html>not a torrent</html>",
+            });
+            var client = Start();
+            async Task<string[][]> Files(string path) => Channels(await client.GetStringAsync("/TorrentFile?url=" + Uri.EscapeDataString(site + path)))
+                .Select(entry => new[] { entry.GetProperty("title").GetString(), entry.GetProperty("stream_url").GetString() }).ToArray();
+            string Hash(string info) => Convert.ToHexStringLower(SHA1.HashData(Encoding.UTF8.GetBytes(info)));
+
+            Assert.Equal(new[] { new[] { "film.mkv", $"magnet:?xt=urn:btih:{Hash(single)}&dn=film.mkv&so=0" } }, await Files("/single.torrent"));
+            Assert.Equal(new[]
+            {
+                new[] { "s01/e1.mkv", $"magnet:?xt=urn:btih:{Hash(multi)}&dn=Series&so=0" },
+                new[] { "s01/e2.mkv", $"magnet:?xt=urn:btih:{Hash(multi)}&dn=Series&so=1" },
+            }, await Files("/multi.torrent"));
+            Assert.DoesNotContain("channels", await client.GetStringAsync("/TorrentFile?url=" + Uri.EscapeDataString(site + "/page")));
         }
     }
 }
